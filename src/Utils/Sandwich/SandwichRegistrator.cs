@@ -240,6 +240,21 @@ namespace Lorvalor.Platform.Sandwich.Utils.Sandwich
 		}
 
 
+		/// <summary>
+		/// Makes the content window a visible child of the placeholder window's top-level form,
+		/// stacked above the WPF window that shares the form.
+		/// </summary>
+		private void RegisterImplImpl(IntPtr wrappingFormHandle, WindowInfo placeholderWindow)
+		{
+			_placeholderWindowInfo = placeholderWindow;
+			_wrappingFormHandle    = wrappingFormHandle;
+
+			var topLevelForm = RegisterTopLevelWindow(placeholderWindow);
+			SandwichCreator.MakeChild(wrappingFormHandle, topLevelForm.Handle, true);
+			ZOrderManager.ZOrderManager.Instance.RegisterChild(wrappingFormHandle, topLevelForm.Handle);
+		}
+
+
         private Form RegisterTopLevelWindow(WindowInfo placeholderWindowInfo)
 		{
 			try

@@ -1,0 +1,25 @@
+using System;
+using System.Diagnostics;
+using System.Threading;
+using Lorvalor.Platform.Common;
+using Xunit;
+
+namespace Lorvalor.Platform.Sandwich.Tests
+{
+    public class ProcessHelperTests
+    {
+        [Fact]
+        public void CallsBackWithNoWindowWhenTheProcessExitsFirst()
+        {
+            var process = Process.Start(new ProcessStartInfo("sh", "-c true") { UseShellExecute = false });
+            var handles = new System.Collections.Concurrent.BlockingCollection<IntPtr>();
+
+            new ProcessHelper(process).WhenMainWindowCreated(handles.Add);
+
+            Assert.True(handles.TryTake(out var handle, 5000));
+            Assert.Equal(IntPtr.Zero, handle);
+            Thread.Sleep(300);
+            Assert.Empty(handles);
+        }
+    }
+}
