@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using System.Globalization;
 using System.Windows;
 using System.Windows.Media;
 using System.Windows.Threading;
@@ -138,7 +139,6 @@ namespace Lorvalor.Platform.Sandwich.WPF
         protected void Register(Control content, SandwichOptions options = SandwichOptions.None, WindowInfo parentWindow = default(WindowInfo))
         {
             ContentObserver = _registrator.Register(this, content, parentWindow);
-            ContentObserver.ContentGone += ContentObserverOnContentGone;
             OnContentRegistered();
         }
 
@@ -146,7 +146,6 @@ namespace Lorvalor.Platform.Sandwich.WPF
         protected void Register(IntPtr contentHandle, SandwichOptions options = SandwichOptions.None, WindowInfo parentWindow = default(WindowInfo))
         {
             ContentObserver = _registrator.Register(this, contentHandle, parentWindow);
-            ContentObserver.ContentGone += ContentObserverOnContentGone;
             OnContentRegistered();
         }
 
@@ -154,7 +153,6 @@ namespace Lorvalor.Platform.Sandwich.WPF
         protected void Register(Form content, SandwichOptions options = SandwichOptions.None, WindowInfo parentWindow = default(WindowInfo))
         {
             ContentObserver = _registrator.Register(this, content, parentWindow);
-            ContentObserver.ContentGone += ContentObserverOnContentGone;
             OnContentRegistered();
         }
 
@@ -166,9 +164,14 @@ namespace Lorvalor.Platform.Sandwich.WPF
             _registrator.Register(this, content, parentWindow, (ptr, observer) =>
             {
                 ContentObserver = observer;
-                ContentObserver.ContentGone += ContentObserverOnContentGone;
                 OnContentRegistered();
             });
+        }
+
+        [ThreadSafety(SafetyKind.WeakThreadSafe)]
+        protected void Register(ProcessStartInfo content, SandwichOptions options = SandwichOptions.None, WindowInfo parentWindow = default(WindowInfo))
+        {
+            Register(Process.Start(content), options, parentWindow);
         }
 
         [ThreadSafety(SafetyKind.WeakThreadSafe)]
@@ -204,8 +207,11 @@ namespace Lorvalor.Platform.Sandwich.WPF
 
         protected override void OnRender(DrawingContext drawingContext)
         {
-            // Only a black rectangle is drawn; Text is not rendered here.
+            // A black rectangle with Text centred over it.
             drawingContext.DrawRectangle(Brushes.Black, new Pen(), new Rect(0, 0, RenderSize.Width, RenderSize.Height));
+            var text = new FormattedText(Text, CultureInfo.CurrentUICulture, FlowDirection.LeftToRight, new Typeface("Segoe UI"),
+                                         12, Brushes.White, VisualTreeHelper.GetDpi(this).PixelsPerDip);
+            drawingContext.DrawText(text, new Point((RenderSize.Width - text.Width) / 2, (RenderSize.Height - text.Height) / 2));
         }
     }
 }

@@ -153,9 +153,7 @@ namespace Lorvalor.Platform.Sandwich.Utils.Sandwich
 					    newDimensions.Height != prevDimensions.Value.Height ||
 					    newDimensions.Width  != prevDimensions.Value.Width)
 					{
-						// Int32Rect takes width before height, and here Height is passed in the
-						// width slot and Width in the height slot.
-						OnResize(hwnd, new Int32Rect(newDimensions.Left, newDimensions.Top, newDimensions.Height, newDimensions.Width));
+						OnResize(hwnd, new Int32Rect(newDimensions.Left, newDimensions.Top, newDimensions.Width, newDimensions.Height));
 					}
 
 
@@ -163,7 +161,7 @@ namespace Lorvalor.Platform.Sandwich.Utils.Sandwich
 					    newDimensions.Left != prevDimensions.Value.Left ||
 					    newDimensions.Top  != prevDimensions.Value.Top)
 					{
-						OnLocationChanged(hwnd, new Int32Rect(newDimensions.Left, newDimensions.Top, newDimensions.Height, newDimensions.Width));
+						OnLocationChanged(hwnd, new Int32Rect(newDimensions.Left, newDimensions.Top, newDimensions.Width, newDimensions.Height));
 					}
 
 					// The handle may have been removed while events ran; re-adding it here would

@@ -40,9 +40,7 @@ namespace Lorvalor.Platform.Sandwich.Utils.TopLevelWindow
 
         public bool IsRegistered(WindowInfo windowInfo)
         {
-            // This locks the dictionary object itself rather than _registeredWindowsLock. It is
-            // therefore not serialized with the other members that lock _registeredWindowsLock.
-            lock (_registeredWindows)
+            lock (_registeredWindowsLock)
             {
                 return _registeredWindows.ContainsKey(windowInfo);
             }
@@ -150,8 +148,8 @@ namespace Lorvalor.Platform.Sandwich.Utils.TopLevelWindow
         }
 
         /// <summary>
-        /// Removes the window's registry entry and closes its form. That close finds the registry
-        /// empty and is not cancelled.
+        /// Removes the window's registry entry, releases its form's fixer and closes the form. That
+        /// close finds the registry empty and is not cancelled.
         /// </summary>
         private void Window_Closed(object sender, EventArgs e)
         {
@@ -166,6 +164,7 @@ namespace Lorvalor.Platform.Sandwich.Utils.TopLevelWindow
                 _registeredWindows.Remove(kvp.Key);
             }
 
+            Unregister(form);
             form.Close();
         }
     }
