@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Diagnostics;
 using System.Threading;
 using Lorvalor.Platform.Common;
@@ -12,7 +13,7 @@ namespace Lorvalor.Platform.Sandwich.Tests
         public void CallsBackWithNoWindowWhenTheProcessExitsFirst()
         {
             var process = Process.Start(new ProcessStartInfo("sh", "-c true") { UseShellExecute = false });
-            var handles = new System.Collections.Concurrent.BlockingCollection<IntPtr>();
+            var handles = new BlockingCollection<IntPtr>();
 
             new ProcessHelper(process).WhenMainWindowCreated(handles.Add);
 
