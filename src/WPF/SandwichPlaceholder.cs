@@ -181,6 +181,7 @@ namespace Lorvalor.Platform.Sandwich.WPF
             {
                 ContentObserver.ContentGone -= ContentObserverOnContentGone;
                 ContentObserver.Dispose();
+                ContentObserver = null;
             }
             // Nothing was registered, so there is nothing for the registrator to release.
             if (_registrator?.Content == null) return;

@@ -283,14 +283,22 @@ namespace Lorvalor.Platform.Sandwich.Utils.Sandwich
 		#region specific unregistration methods
 		private void Unregister(Control control)
 		{
+			// A disposed or detached control no longer leads to its wrapping form, so the observer,
+			// which holds that form, closes it.
 			if (control.IsDisposed)
 			{
+				_contentObserver.Close();
+				DisposeObserver(IntPtr.Zero);
 				return;
 			}
 
 			var form = control.FindForm();
-			// A control with no parent form has nothing to close.
-			if (form == null) return;
+			if (form == null)
+			{
+				_contentObserver.Close();
+				DisposeObserver(IntPtr.Zero);
+				return;
+			}
 
 			// Controls are removed first so closing the wrapper form does not dispose the hosted
 			// control.

@@ -85,9 +85,9 @@ namespace Lorvalor.Platform.Sandwich.Utils.TopLevelWindow
         }
 
         /// <summary>
-        /// Closing the form does not close it directly. It closes every registered WPF window and
-        /// cancels, and each window's Closed handler then closes its own form. Once the registry is
-        /// empty, the close goes ahead.
+        /// Closing the form does not close it directly. It closes the WPF windows registered to this
+        /// form and cancels, and each window's Closed handler then closes its own form. Once no
+        /// window of the form is left in the registry, the close goes ahead.
         /// </summary>
         private void FormOnClosing(object sender, System.ComponentModel.CancelEventArgs cancelEventArgs)
         {
@@ -95,7 +95,7 @@ namespace Lorvalor.Platform.Sandwich.Utils.TopLevelWindow
 
             lock (_registeredWindowsLock)
             {
-                registeredWindows = _registeredWindows.ToArray();
+                registeredWindows = _registeredWindows.Where(kvp => Equals(kvp.Value, sender)).ToArray();
             }
 
             Console.WriteLine($"-------- OPENED WINDOWS: {registeredWindows.Length}");
@@ -149,7 +149,7 @@ namespace Lorvalor.Platform.Sandwich.Utils.TopLevelWindow
 
         /// <summary>
         /// Removes the window's registry entry, releases its form's fixer and closes the form. That
-        /// close finds the registry empty and is not cancelled.
+        /// close finds no window of the form in the registry and is not cancelled.
         /// </summary>
         private void Window_Closed(object sender, EventArgs e)
         {
