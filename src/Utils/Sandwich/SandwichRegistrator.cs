@@ -285,14 +285,7 @@ namespace Lorvalor.Platform.Sandwich.Utils.Sandwich
 		{
 			// A disposed or detached control no longer leads to its wrapping form, so the observer,
 			// which holds that form, closes it.
-			if (control.IsDisposed)
-			{
-				_contentObserver.Close();
-				DisposeObserver(IntPtr.Zero);
-				return;
-			}
-
-			var form = control.FindForm();
+			var form = control.IsDisposed ? null : control.FindForm();
 			if (form == null)
 			{
 				_contentObserver.Close();
