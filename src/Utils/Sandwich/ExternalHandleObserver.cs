@@ -156,16 +156,13 @@ namespace Lorvalor.Platform.Sandwich.Utils.Sandwich
 
         public void EnableWindow()
         {
-            var extWindowHelper = new WindowHelper(_handle);
-            extWindowHelper.Enable();
+            new WindowHelper(_handle).Enable();
         }
 
         public void Close()
         {
             // WM_CLOSE is sent synchronously and asks the window to close. The window may refuse.
-            const uint wmClose = 16u;
-
-            NativeMethods.SendMessage(_handle, wmClose, 0, 0);
+            NativeMethods.SendMessage(_handle, NativeMethods.WM_CLOSE, 0, 0);
         }
     }
 }

@@ -68,15 +68,15 @@ namespace Lorvalor.Platform.Sandwich.Utils.Sandwich
 
         private void Form_Resize(object sender, EventArgs eventArgs)
 		{
-			// Int32.MinValue marks the position fields as unchanged; only the size is passed.
-			_fixer?.FixRectangle(new Int32Rect(Int32.MinValue, Int32.MinValue, _form.Bounds.Width, _form.Bounds.Height));
+			// DIMENSION_UNDEFINED marks the position fields as unchanged; only the size is passed.
+			_fixer?.FixRectangle(new Int32Rect(ChildPositionFixer.DIMENSION_UNDEFINED, ChildPositionFixer.DIMENSION_UNDEFINED, _form.Bounds.Width, _form.Bounds.Height));
 		}
 
 
 		private void Form_LocationChanged(object sender, EventArgs e)
 		{
-			// Int32.MinValue marks the size fields as unchanged; only the position is passed.
-			_fixer?.FixRectangle(new Int32Rect(_form.Bounds.Left, _form.Bounds.Top, Int32.MinValue, Int32.MinValue));
+			// DIMENSION_UNDEFINED marks the size fields as unchanged; only the position is passed.
+			_fixer?.FixRectangle(new Int32Rect(_form.Bounds.Left, _form.Bounds.Top, ChildPositionFixer.DIMENSION_UNDEFINED, ChildPositionFixer.DIMENSION_UNDEFINED));
 		}
 
 
